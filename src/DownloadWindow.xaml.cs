@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.ComponentModel;
+using System.Diagnostics;
 using TeltarexPackManagerWrapper;
+using PackManager.ExtensionClasses;
 
 namespace PackManager
 {
@@ -37,6 +39,7 @@ namespace PackManager
                     PackName = packName,
                     BaseUri = baseUri,
                     CloseAction = CloseWindow,
+                    RestartParentProcess = RestartParent,
                 };
                 _page = new Pages.DownloadPage(_wizardState);
             }
@@ -45,6 +48,7 @@ namespace PackManager
                 _wizardState = new WizardState
                 {
                     CloseAction = CloseWindow,
+                    RestartParentProcess = RestartParent,
                     PackPath = packName
                 };
                 _page = new Pages.PackPeekPage(_wizardState);
@@ -60,6 +64,7 @@ namespace PackManager
                 PackName = packName,
                 BaseUri = baseUri,
                 CloseAction = CloseWindow,
+                RestartParentProcess = RestartParent,
             };
             // Building the page before InitializeComponent is fine because the page is only shown
             // from the Loaded handler.
@@ -76,6 +81,7 @@ namespace PackManager
             _wizardState = new WizardState
             {
                 CloseAction = CloseWindow,
+                RestartParentProcess = RestartParent,
                 PackPath = packfilepath
             };
             _page = new Pages.PackPeekPage(_wizardState);
@@ -149,6 +155,22 @@ namespace PackManager
                 Environment.ExitCode = (!errorOccurred && downloadpage.DownloadCompleted) ? 0 : -1;
             }
             Close();
+        }
+
+        /// <summary>
+        /// Restarts Teltarex Studio, the process that started Pack Manager, when there is one.
+        /// </summary>
+        private void RestartParent()
+        {
+            var parent = Process.GetCurrentProcess().ParentProcess();
+            if (parent == null)
+            {
+                return;
+            }
+            var fileName = parent.MainModule.FileName;
+            parent.CloseMainWindow();
+            parent.WaitForExit();
+            Process.Start(fileName);
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace PackManager
+namespace PackManager.ExtensionClasses
 {
     /// <summary>
     /// The Process class exposes no parent id, so this walks a Toolhelp process snapshot to find

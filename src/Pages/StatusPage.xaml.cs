@@ -113,6 +113,7 @@ namespace PackManager.Pages
 
                 // Hidden, not Collapsed, so the details panel keeps its space in the layout.
                 ErrorPanel.Visibility = Visibility.Hidden;
+                RestartButton.Visibility = Visibility.Visible;
             }
             else
             {

@@ -750,6 +750,7 @@ namespace PackManager.ViewModel
                         PackUpdateStatusString = packstatus,
                         PackUpgradeStatus = getPackInstallStatusString(release.InstallStatus),
                         PackVersionString = release.ReleaseDetails.Description == "" ? versionString : string.Format("{0} - {1}", versionString, release.ReleaseDetails.Description),
+                        DeviceList = PackWrapperInstanceManager.DeviceProvider.getDeviceListFromFixedPackVersion(p.PackName, release.ReleaseDetails.Version.VersionStr),
                     };
                     this._packinfolist.Add(pdinfo);
                 }
