@@ -128,7 +128,33 @@ namespace TeltarexPackManagerWrapper
 
         public IEnumerable<IDevice> getDeviceList(string packName, string version, string vendor)
         {
-            var pdsc = Installed().FirstOrDefault(p => p.Vendor == vendor && p.Name == packName && InstalledVersion(p) == version);
+            return DeviceList(Installed(), packName, version, vendor);
+        }
+
+        public IEnumerable<IDevice> getDeviceListFromFixedPackVersion(string packName, string version)
+        {
+            var installed = Installed();
+            var vendor = installed.Where(p => p.Name == packName).Select(p => p.Vendor)
+                .Concat(CachedIndex().Where(e => e.Item2 == packName).Select(e => e.Item1))
+                .FirstOrDefault();
+            return vendor == null ? new List<IDevice>() : DeviceList(installed, packName, version, vendor);
+        }
+
+        public IEnumerable<IDevice> getDeviceListFromLatestPackVersion()
+        {
+            return Installed()
+                .GroupBy(p => Tuple.Create(p.Vendor, p.Name))
+                .SelectMany(g => g.OrderByDescending(p => Pdsc.ParseVersion(InstalledVersion(p))).First().Devices)
+                .ToList();
+        }
+
+        /// <summary>
+        /// The devices of an installed pack version, else of the cached pdsc, fetched first when
+        /// missing; none for a pack that the server does not have.
+        /// </summary>
+        private List<IDevice> DeviceList(List<Pdsc> installed, string packName, string version, string vendor)
+        {
+            var pdsc = installed.FirstOrDefault(p => p.Vendor == vendor && p.Name == packName && InstalledVersion(p) == version);
             if (pdsc == null)
             {
                 var cachedPath = CachedPdscPath(vendor, packName);
@@ -146,22 +172,6 @@ namespace TeltarexPackManagerWrapper
                 pdsc = Pdsc.Load(cachedPath);
             }
             return pdsc.Devices;
-        }
-
-        public IEnumerable<IDevice> getDeviceListFromFixedPackVersion(string packName, string version)
-        {
-            var vendor = Installed().Where(p => p.Name == packName).Select(p => p.Vendor)
-                .Concat(CachedIndex().Where(e => e.Item2 == packName).Select(e => e.Item1))
-                .FirstOrDefault();
-            return vendor == null ? new List<IDevice>() : getDeviceList(packName, version, vendor);
-        }
-
-        public IEnumerable<IDevice> getDeviceListFromLatestPackVersion()
-        {
-            return Installed()
-                .GroupBy(p => Tuple.Create(p.Vendor, p.Name))
-                .SelectMany(g => g.OrderByDescending(p => Pdsc.ParseVersion(InstalledVersion(p))).First().Devices)
-                .ToList();
         }
 
         private static string PdscFileName(string vendor, string name)
