@@ -207,8 +207,8 @@ namespace PackManager
             e.Handled = handled;
 
             // Writing the returned direction back keeps the header arrow in step with the view
-            // model's order.
-            e.Column.SortDirection = sortingDirection;
+            // model's order; the grid's own sort sets the arrow itself.
+            if (handled) e.Column.SortDirection = sortingDirection;
         }
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
