@@ -82,8 +82,8 @@ namespace PackManager
             return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
         }
         /// <summary>
-        /// The "runas" verb triggers the elevation prompt. On Win32Exception, which Process.Start
-        /// throws for example when the prompt is declined, Shutdown is not reached.
+        /// The "runas" verb triggers the elevation prompt. This process shuts down whether or not
+        /// the elevated one starts, for example when the prompt is declined.
         /// </summary>
         public void StartAsAdmin(string[] args = null)
         {
@@ -98,13 +98,13 @@ namespace PackManager
                 {
                     if (args.Length == 1)
                     {
-                        var localPath = new Uri(args[0]).LocalPath;
+                        var localPath = new Uri(Path.GetFullPath(args[0])).LocalPath;
                         localPath = "\"" + localPath + "\"";
                         startInfo.Arguments = localPath;
                     }
                     else
                     {
-                        startInfo.Arguments = string.Join(" ", args);
+                        startInfo.Arguments = string.Join(" ", args.Select(arg => "\"" + arg + "\""));
                     }
                 }
                 Process.Start(startInfo);
@@ -112,10 +112,12 @@ namespace PackManager
             }
             catch (Win32Exception)
             {
+                Current.Shutdown();
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "PackManager");
+                Current.Shutdown();
             }
         }
 

@@ -42,7 +42,7 @@ namespace PackManager
         private void Stop()
         {
             this.animationTimer.Stop();
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
             this.animationTimer.Tick -= this.HandleAnimationTick;
         }
 

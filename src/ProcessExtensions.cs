@@ -42,6 +42,9 @@ namespace PackManager.ExtensionClasses
         [DllImport("kernel32.dll")]
         private static extern bool Process32Next(IntPtr hSnapshot, ref PROCESSENTRY32 lppe);
 
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
+
         #endregion
 
         public static System.Diagnostics.Process ParentProcess(this System.Diagnostics.Process process)
@@ -61,6 +64,7 @@ namespace PackManager.ExtensionClasses
             procEntry.dwSize = (uint)Marshal.SizeOf(typeof(PROCESSENTRY32));
             if (Process32First(snapshot, ref procEntry) == false)
             {
+                CloseHandle(snapshot);
                 // A null result here means the snapshot had no readable entries.
                 return null;
             }
@@ -74,6 +78,7 @@ namespace PackManager.ExtensionClasses
                 }
             }
             while ((parentProcessId == 0 )&& (Process32Next(snapshot, ref procEntry) == true));
+            CloseHandle(snapshot);
 
             if (parentProcessId > 0)
             {

@@ -122,6 +122,7 @@ namespace PackManager.Models
             {
                 _packupgradeStatus = value;
                 OnPropertyChanged("PackUpgradeStatus");
+                OnPropertyChanged("UpgradeStatusText");
             }
         }
 

@@ -37,10 +37,11 @@ namespace PackManager.Pages
 
         /// <summary>
         /// The peek starts only once the progress control is loaded, so the page is in the tree
-        /// when completion navigates.
+        /// when completion navigates. It runs once however often the page is shown again.
         /// </summary>
         private void Initprogresscontrol_OnLoaded(object sender, RoutedEventArgs e)
         {
+            initprogresscontrol.Loaded -= Initprogresscontrol_OnLoaded;
             this.InitializeThreads();
             _peekworker.RunWorkerAsync();
         }

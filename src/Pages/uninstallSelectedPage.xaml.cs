@@ -70,7 +70,7 @@ namespace PackManager.Pages
                 lock (_lockObject)
                 {
                     this._numberOfuninstalledPacks = value;
-                    OnPropertyChanged("NumberOfnInstalledPacks");
+                    OnPropertyChanged("NumberOfunInstalledPacks");
                 }
 
                 this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfunInstalledPacks, NumbeOfPackFailures);

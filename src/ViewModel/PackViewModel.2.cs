@@ -477,10 +477,9 @@ namespace PackManager.ViewModel
 
         private void DownloadAndInstallPack(PackDataSet pd)
         {
-            // The file name comes from selectedItem, not from pd. For example, ".../Foo.pdsc" at
-            // version "1.2.3" gives "Foo.1.2.3.atpack".
-            string fileName = System.IO.Path.GetFileNameWithoutExtension(this.selectedItem.PDSCFilePath);
-            string filename = String.Format("{0}.{1}.atpack",fileName,selectedItem.PackVersion);
+            // For example, ".../Foo.pdsc" at version "1.2.3" gives "Foo.1.2.3.atpack".
+            string fileName = System.IO.Path.GetFileNameWithoutExtension(pd.PDSCFilePath);
+            string filename = String.Format("{0}.{1}.atpack",fileName,pd.PackVersion);
             Uri url = new Uri(PackWrapperInstanceManager.RepoProvider.GetAtPackProperties(PackProperties.PackLocation));
             var downloadWindow = new DownloadWindow(filename, url) { Owner = this.Mainwindow };
             downloadWindow.ShowDialog();
@@ -521,7 +520,7 @@ namespace PackManager.ViewModel
             {
                 var buf = new string[] { pdscFilepath };
                 // The provider may add log file paths through the ref list; only the first is
-                // shown when the call fails.
+                // passed on to the caller when the call fails.
                 PackWrapperInstanceManager.RepoProvider.uninstallPack(buf, ref logfilelist);
             }
             catch (Exception ex)
@@ -531,11 +530,14 @@ namespace PackManager.ViewModel
                     msg = (ex.Message + Environment.NewLine + Environment.NewLine + "Log file: " + logfilelist.FirstOrDefault());
                 else
                     msg = ex.Message;
-                MessageBox.Show(msg, "Pack Manager - Uninstall Failed");
+                throw new Exception(msg, ex);
             }
-            // Runs after both success and failure, so the rows always reflect what the provider
-            // now reports.
-            ConstructOfflinePackInfo();
+            finally
+            {
+                // Runs after both success and failure, so the rows always reflect what the
+                // provider now reports.
+                ConstructOfflinePackInfo();
+            }
 
         }
 

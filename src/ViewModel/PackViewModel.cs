@@ -33,11 +33,12 @@ namespace PackManager.ViewModel {
                 var firstPackName = a.PackName;
                 var secondPackName = b.PackName;
                 value = sortDirection == ListSortDirection.Ascending
-                    ? firstPackName.CompareTo(secondPackName)
-                    : secondPackName.CompareTo(firstPackName);
+                    ? string.Compare(firstPackName, secondPackName)
+                    : string.Compare(secondPackName, firstPackName);
                 if (value == 0) {
-                    // Version compares numerically, so for equal names 1.10.0 comes before 1.2.0.
-                    value = vB.CompareTo(vA);
+                    // Version compares numerically, so for equal names 1.10.0 comes before 1.2.0;
+                    // a missing or unreadable version comes last.
+                    value = Comparer<Version>.Default.Compare(vB, vA);
                 }
             } catch {
                 // Any exception while comparing makes the pair compare as equal.

@@ -35,6 +35,18 @@ namespace PackManager.Tests
         }
 
         [Fact]
+        public void PutsAPackWithNoNameOrNoReadableVersionInOnePlaceWhicheverSideItIsOn()
+        {
+            var sorter = new PackVersionSorter(ListSortDirection.Ascending);
+            var pack = Pack("SAMD21_DFP", "1.0.0");
+
+            Assert.True(sorter.Compare(pack, Pack("SAMD21_DFP", "unreadable")) < 0);
+            Assert.True(sorter.Compare(Pack("SAMD21_DFP", "unreadable"), pack) > 0);
+            Assert.True(sorter.Compare(Pack(null, "1.0.0"), pack) < 0);
+            Assert.True(sorter.Compare(pack, Pack(null, "1.0.0")) > 0);
+        }
+
+        [Fact]
         public void ThrowsForAnItemThatIsNoPack()
         {
             var sorter = new PackVersionSorter(ListSortDirection.Ascending);
