@@ -133,7 +133,7 @@ namespace PackManager
             StartupUri = new Uri("MainWindow.xaml", UriKind.Relative);
             // The value stays true only in main-window mode, which alone runs the single-instance
             // check. Download windows can therefore run alongside the main window.
-            bool allowmutilpleinstance = true;
+            bool checkSingleInstance = true;
 
             if ((e.Args != null) && (e.Args.Length > 0))
             {
@@ -159,7 +159,7 @@ namespace PackManager
 
                     // When the two versions differ, deviceName must appear in the pack's device
                     // list before download starts.
-                    bool _isPackVersionCodedFlow = (versionNum != versionCodedNum);
+                    bool isPackVersionCodedFlow = (versionNum != versionCodedNum);
                     // For example, family "FAM", family_id "ID" and version "1.0.0" give
                     // "ID.FAM.1.0.0.atpack".
                     PackName = string.Format("{0}.{1}.{2}.atpack", family_id, family, versionNum);
@@ -167,7 +167,7 @@ namespace PackManager
                     // This first RepoProvider read creates both wrapper services.
                     this.baseUri = new Uri(PackWrapperInstanceManager.RepoProvider.GetAtPackProperties(PackProperties.BASEURL));
 
-                    if (_isPackVersionCodedFlow == true)
+                    if (isPackVersionCodedFlow == true)
                     {
                         bool pass = false;
                         foreach (var dev in PackWrapperInstanceManager.DeviceProvider.getDeviceList(family, versionNum, family_id))
@@ -185,7 +185,7 @@ namespace PackManager
                             return;
                         }
                     }
-                    allowmutilpleinstance = false;
+                    checkSingleInstance = false;
                     StartupUri = new Uri("DownloadWindow.xaml", UriKind.Relative);
                 }
                 else
@@ -195,13 +195,13 @@ namespace PackManager
                     this.PackName = GetPath(e);
                     if (this.PackName != null)
                     {
-                        allowmutilpleinstance = false;
+                        checkSingleInstance = false;
                         StartupUri = new Uri("DownloadWindow.xaml", UriKind.Relative);
                     }
                 }
             }
 
-            if (allowmutilpleinstance)
+            if (checkSingleInstance)
             {
                 SingleInstanceStartup();
             }

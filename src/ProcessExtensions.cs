@@ -50,7 +50,7 @@ namespace PackManager.ExtensionClasses
         public static System.Diagnostics.Process ParentProcess(this System.Diagnostics.Process process)
         {
             var parentProcessId = 0;
-            var physicalAddress = process.Id;
+            var processId = process.Id;
             // TH32CS_SNAPPROCESS includes every process, and the process id argument is ignored
             // for this flag.
             const uint TH32CS_SNAPPROCESS = 2;
@@ -72,7 +72,7 @@ namespace PackManager.ExtensionClasses
             // 0 counts as not found.
             do
             {
-                if (physicalAddress == procEntry.th32ProcessID)
+                if (processId == procEntry.th32ProcessID)
                 {
                     parentProcessId = (int)procEntry.th32ParentProcessID;
                 }

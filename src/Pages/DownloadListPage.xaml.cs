@@ -17,19 +17,19 @@ namespace PackManager.Pages
     {
         private WizardState _wizardState;
         private int _numberOfInstalledPacks;
-        private int _numbeOfPackFailures;
+        private int _numberOfPackFailures;
         private bool _cancelActions;
-        private int totalNumbeOfSelectedPacks;
+        private int totalNumberOfSelectedPacks;
 
         public DownloadListPage(WizardState wizardState)
         {
             _wizardState = wizardState;
             InitializeComponent();
 
-            totalNumbeOfSelectedPacks = _wizardState.selectedPacklist.Count;
-            summary.Text = string.Format("{0} packs selected for installation", totalNumbeOfSelectedPacks);
+            totalNumberOfSelectedPacks = _wizardState.selectedPacklist.Count;
+            summary.Text = string.Format("{0} packs selected for installation", totalNumberOfSelectedPacks);
 
-            if (totalNumbeOfSelectedPacks > 0)
+            if (totalNumberOfSelectedPacks > 0)
             {
                 UpdateProgress();
                 this.progressBar.IsIndeterminate = true;
@@ -42,9 +42,9 @@ namespace PackManager.Pages
         /// </summary>
         private void UpdateProgress()
         {
-            this.completedstatusLbl.Content = string.Format("{0} Packs installed, {1} Packs Failed.", _numberOfInstalledPacks, _numbeOfPackFailures);
+            this.completedstatusLbl.Content = string.Format("{0} Packs installed, {1} Packs Failed.", _numberOfInstalledPacks, _numberOfPackFailures);
 
-            if ((_numberOfInstalledPacks + _numbeOfPackFailures) == totalNumbeOfSelectedPacks)
+            if ((_numberOfInstalledPacks + _numberOfPackFailures) == totalNumberOfSelectedPacks)
             {
                 this.progressBar.IsIndeterminate = false;
                 this.progressBar.Value = 100;
@@ -106,7 +106,7 @@ namespace PackManager.Pages
                     Log(string.Format("Log File: {0}", logpaths.First()), pack.PackName, pack.PackVersion);
                 }
 
-                _numbeOfPackFailures++;
+                _numberOfPackFailures++;
             }
             UpdateProgress();
         }

@@ -17,7 +17,7 @@ namespace PackManager.Pages
     /// </summary>    
     public partial class PackInstallPage : Page, INotifyPropertyChanged
     {
-        private Exception _catchedexception;
+        private Exception _caughtException;
         private BackgroundWorker _worker;
         private IList<string> _logpaths;
         private string _packFileName;
@@ -73,7 +73,7 @@ namespace PackManager.Pages
         /// </summary>
         private void Initialize()
         {
-            _catchedexception = null;
+            _caughtException = null;
             _logpaths = new List<string>();
             _worker = new BackgroundWorker();
             // The page is its own DataContext so bindings to PackFileName resolve against it.
@@ -86,42 +86,42 @@ namespace PackManager.Pages
 
         private void InitializeThreads()
         {
-            _worker.DoWork += WorkerDoinstallpack;
+            _worker.DoWork += WorkerDoInstallPack;
             _worker.RunWorkerCompleted += WorkerInstallPackCompleted;
         }
 
         /// <summary>
         /// This runs on a worker thread and must not touch UI elements. Errors are stored in
-        /// _catchedexception rather than e.Error. The two known types are kept so StatusPage can
+        /// _caughtException rather than e.Error. The two known types are kept so StatusPage can
         /// match them exactly. Any other error is rewrapped with only its message, so it shows the
         /// generic failure text.
         /// </summary>
-        private void WorkerDoinstallpack(object sender, DoWorkEventArgs e)
+        private void WorkerDoInstallPack(object sender, DoWorkEventArgs e)
         {
             try
             {
-                _catchedexception = null;
+                _caughtException = null;
                 // The provider fills the log list through ref. The completed handler reads it
                 // afterwards.
                 PackWrapperInstanceManager.RepoProvider.installPack(new[] { _wizardState.PackPath }, ref _logpaths, "");
             }
             catch (InvalidPDSCFileException invalidPDSCfileException)
             {
-                _catchedexception = invalidPDSCfileException;
+                _caughtException = invalidPDSCfileException;
             }
             catch (DuplicatePackException duplicatePackException)
             {
-                _catchedexception = duplicatePackException;
+                _caughtException = duplicatePackException;
             }
             catch (Exception msgexception)
             {
-                _catchedexception = new Exception(msgexception.Message);
+                _caughtException = new Exception(msgexception.Message);
             }
         }
 
         private void WorkerInstallPackCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            _wizardState.StatusException = _catchedexception;
+            _wizardState.StatusException = _caughtException;
             // Only the first log path is kept, made absolute so the status page can check and open
             // it. With no log path, logPath keeps its earlier value.
             if (_logpaths.Count > 0)

@@ -17,7 +17,7 @@ namespace PackManager.Pages
     {
         private WizardState _wizardState;
         private int _numberOfuninstalledPacks;
-        private int _numbeOfPackFailures; 
+        private int _numberOfPackFailures; 
         /// <summary>
         /// This guards both counters. It exists only when at least one pack is selected, so the
         /// counter properties may be used only then.
@@ -25,7 +25,7 @@ namespace PackManager.Pages
         private object _lockObject;
         private bool _cancelActions;
 
-        private int totalNumbeOfSelectedPacks;
+        private int totalNumberOfSelectedPacks;
 
         public uninstallSelectedPage(WizardState wizardState)
         {    
@@ -35,12 +35,12 @@ namespace PackManager.Pages
 
             InitializeComponent();
 
-            totalNumbeOfSelectedPacks = _wizardState.selectedPacklist.Count;
-            summary.Text = string.Format("{0} packs selected for uninstallation", totalNumbeOfSelectedPacks);
+            totalNumberOfSelectedPacks = _wizardState.selectedPacklist.Count;
+            summary.Text = string.Format("{0} packs selected for uninstallation", totalNumberOfSelectedPacks);
 
             // With zero packs selected, the counters are never set and the bar stays as defined in
             // XAML.
-            if (totalNumbeOfSelectedPacks > 0)
+            if (totalNumberOfSelectedPacks > 0)
             {
                 this._lockObject = new object();
                 // Going through the setter writes the initial "0 Packs uninstalled, 0 Packs
@@ -73,12 +73,12 @@ namespace PackManager.Pages
                     OnPropertyChanged("NumberOfunInstalledPacks");
                 }
 
-                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfunInstalledPacks, NumbeOfPackFailures);
+                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfunInstalledPacks, NumberOfPackFailures);
 
                 // The run is finished when successes plus failures equal the selection. For
                 // example, 3 selected with 2 uninstalled and 1 failed sets the bar to 100. The
                 // restart note appears only if at least one pack was removed.
-                if ((NumberOfunInstalledPacks + NumbeOfPackFailures) == totalNumbeOfSelectedPacks)
+                if ((NumberOfunInstalledPacks + NumberOfPackFailures) == totalNumberOfSelectedPacks)
                 {
                     this.progressBar.IsIndeterminate = false;
                     this.progressBar.Value = 100;
@@ -91,13 +91,13 @@ namespace PackManager.Pages
             }
         }
 
-        public int NumbeOfPackFailures
+        public int NumberOfPackFailures
         {
             get
             {
                 lock (_lockObject)
                 {
-                    return this._numbeOfPackFailures;
+                    return this._numberOfPackFailures;
                 }
             }
 
@@ -105,13 +105,13 @@ namespace PackManager.Pages
             {
                 lock (_lockObject)
                 {
-                    this._numbeOfPackFailures = value;
-                    OnPropertyChanged("NumbeOfPackFailures");
+                    this._numberOfPackFailures = value;
+                    OnPropertyChanged("NumberOfPackFailures");
                 }
 
-                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfunInstalledPacks, NumbeOfPackFailures);
+                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfunInstalledPacks, NumberOfPackFailures);
 
-                if ((NumberOfunInstalledPacks + NumbeOfPackFailures) == totalNumbeOfSelectedPacks)
+                if ((NumberOfunInstalledPacks + NumberOfPackFailures) == totalNumberOfSelectedPacks)
                 {
                     this.progressBar.IsIndeterminate = false;
                     this.progressBar.Value = 100;
@@ -176,7 +176,7 @@ namespace PackManager.Pages
                     Log(string.Format("Log File: {0}", logpaths.First()), packname, version);
                 }
 
-                NumbeOfPackFailures++;
+                NumberOfPackFailures++;
             }
         }
 

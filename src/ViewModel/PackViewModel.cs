@@ -478,10 +478,10 @@ namespace PackManager.ViewModel
         private void DownloadAndInstallPack(PackDataSet pd)
         {
             // For example, ".../Foo.pdsc" at version "1.2.3" gives "Foo.1.2.3.atpack".
-            string fileName = System.IO.Path.GetFileNameWithoutExtension(pd.PDSCFilePath);
-            string filename = String.Format("{0}.{1}.atpack",fileName,pd.PackVersion);
+            string packName = System.IO.Path.GetFileNameWithoutExtension(pd.PDSCFilePath);
+            string fileName = String.Format("{0}.{1}.atpack",packName,pd.PackVersion);
             Uri url = new Uri(PackWrapperInstanceManager.RepoProvider.GetAtPackProperties(PackProperties.PackLocation));
-            var downloadWindow = new DownloadWindow(filename, url) { Owner = this.Mainwindow };
+            var downloadWindow = new DownloadWindow(fileName, url) { Owner = this.Mainwindow };
             downloadWindow.ShowDialog();
             RefreshViewModel();
         }
