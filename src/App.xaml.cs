@@ -146,7 +146,7 @@ namespace PackManager
                     // Any other count exits with code -1.
                     if (args.Length != 6)
                     {
-                        MessageBox.Show(string.Format("Unable to install pack"), "PackManager");
+                        MessageBox.Show("Unable to install pack", "PackManager");
                         Environment.Exit(-1);
                         return;
                     }

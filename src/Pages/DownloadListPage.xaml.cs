@@ -130,7 +130,7 @@ namespace PackManager.Pages
         private void Log(string message, string packName, string version)
         {
             logView.Inlines.Add(string.Format("{0}( {1} ) - {2}", packName, version, message));
-            logView.Inlines.Add(string.Format("\n"));
+            logView.Inlines.Add("\n");
             scrollview.ScrollToEnd();
         }
     }

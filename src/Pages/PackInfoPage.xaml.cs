@@ -45,7 +45,7 @@ namespace PackManager.Pages
         {
             // This is the fallback heading when neither PackInfo nor selectedPacklist is set.
             // Either branch below replaces it.
-            this.PackName.Text = string.Format("Multiple packs");
+            this.PackName.Text = "Multiple packs";
 
             if (PackInfo != null)
             {

@@ -91,9 +91,9 @@ namespace PackManager.Pages
             NavigationService.Navigate(new PackInfoPage(_wizardState));
         }
 
-        private TeltarexPackManagerWrapper.PackSummaryInfo PeekthePack(string pakfilepath)
+        private TeltarexPackManagerWrapper.PackSummaryInfo PeekthePack(string packFilePath)
         {
-            return PackWrapperInstanceManager.RepoProvider.PeekPackInfoFromPackFile(_wizardState.PackPath);
+            return PackWrapperInstanceManager.RepoProvider.PeekPackInfoFromPackFile(packFilePath);
         }
     }
 }

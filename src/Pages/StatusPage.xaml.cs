@@ -102,9 +102,9 @@ namespace PackManager.Pages
             // info exists.
             PackFileName = _wizardstate.PackInfo == null ? _wizardstate.PackName : _wizardstate.PackInfo.PackName;
             // Success means no exception was recorded by the peek or install page.
-            int isSuccessful = (_wizardstate.StatusException == null) ? 1 : 0;
+            bool isSuccessful = _wizardstate.StatusException == null;
             StatusImage.Visibility = Visibility.Visible;
-            if (isSuccessful == 1)
+            if (isSuccessful)
             {
                 StatusImage.Source = GetImage("pack://application:,,,/success.png");
                 StatusMessage = "Pack has been successfully installed." +

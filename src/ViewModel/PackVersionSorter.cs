@@ -28,13 +28,9 @@ namespace PackManager.ViewModel {
             try {
                 var vA = ParseVersion(a.PackVersion);
                 var vB = ParseVersion(b.PackVersion);
-            
-            
-                var firstPackName = a.PackName;
-                var secondPackName = b.PackName;
                 value = sortDirection == ListSortDirection.Ascending
-                    ? string.Compare(firstPackName, secondPackName)
-                    : string.Compare(secondPackName, firstPackName);
+                    ? string.Compare(a.PackName, b.PackName)
+                    : string.Compare(b.PackName, a.PackName);
                 if (value == 0) {
                     // Version compares numerically, so for equal names 1.10.0 comes before 1.2.0;
                     // a missing or unreadable version comes last.
@@ -63,10 +59,7 @@ namespace PackManager.ViewModel {
         public int Compare(object a, object b) {
             if (!(a is PackDataSet) || !(b is PackDataSet))
                 throw new ArgumentException();
-            var firstPack = (PackDataSet) a;
-            var secondPack = (PackDataSet) b;
-
-            return Compare(firstPack, secondPack);
+            return Compare((PackDataSet) a, (PackDataSet) b);
         }
     }
 
