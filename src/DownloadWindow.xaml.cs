@@ -117,7 +117,7 @@ namespace PackManager
                 selectedPacklist = selectedpacks
             };
             // Any action other than exactly "Install" opens the uninstall page.
-            if (action == "Install")
+            if (action == ViewModel.PackViewModel.INSTALL_ACTION_STRING)
             {
                 // The download list page is passed in as the page to show next, and both pages
                 // share the same WizardState.

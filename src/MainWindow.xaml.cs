@@ -58,7 +58,7 @@ namespace PackManager
             }
             else
             {
-                viewmodel.PerformActionOnSelectedPacks("Install");
+                viewmodel.PerformActionOnSelectedPacks(PackViewModel.INSTALL_ACTION_STRING);
             }
         }
 

@@ -32,7 +32,7 @@ namespace PackManager.ViewModel
 
         #endregion
 
-        #region Static Fields
+        #region Fields
 
         private PackDataSet _selecteditem;
 
@@ -629,10 +629,8 @@ namespace PackManager.ViewModel
             DeviceAndPackSummary = string.Format("{0} devices supported by {1} installed packs", devCount, packCount);
 
             // Counts rows, so a not-installed pack with three releases adds 3 to newPackCount.
-            int newPackCount = this._packinfolist.FindAll(f => f.PackUpdateStatusString == "Not Installed").Count();
-            // These strings must match the text produced by ToString(PackUpdateStatus) exactly, or
-            // the counts drop to zero.
-            int updatePackCount = this._packinfolist.FindAll(f => f.PackUpdateStatusString == "Update Available" && f.Action== INSTALL_ACTION_STRING).Count();
+            int newPackCount = this._packinfolist.FindAll(f => f.PackUpdateStatusString == Constants.NEW_PACK_AVAILABLE_TEXT).Count();
+            int updatePackCount = this._packinfolist.FindAll(f => f.PackUpdateStatusString == Constants.UPDATE_AVAILABLE_TEXT && f.Action== INSTALL_ACTION_STRING).Count();
 
             UpdateSummary = "";
             if (newPackCount > 0 && updatePackCount > 0)
@@ -966,8 +964,8 @@ namespace PackManager.ViewModel
         }
 
         /// <summary>
-        /// The returned text is compared verbatim in UpdateSummaryInfo, UpdatesAvailable and
-        /// IsPackUpdateAndInstallable; changing a string here changes those results.
+        /// The returned texts are those of Constants, which UpdateSummaryInfo, UpdatesAvailable and
+        /// IsPackUpdateAndInstallable compare against.
         /// </summary>
         private string ToString(PackUpdateStatus status)
         {
@@ -976,13 +974,13 @@ namespace PackManager.ViewModel
             {
                 
                 case PackUpdateStatus.NOT_INSTALLED:
-                    result = "Not Installed";
+                    result = Constants.NEW_PACK_AVAILABLE_TEXT;
                     break;
                 case PackUpdateStatus.UPDATE_AVAILABLE:
-                    result = "Update Available";
+                    result = Constants.UPDATE_AVAILABLE_TEXT;
                     break;
                 case PackUpdateStatus.UP_TO_DATE:
-                    result = "Up to date";
+                    result = Constants.UPTODATE_TEXT;
                     break;
                 default:
                     result = "";
@@ -1025,7 +1023,7 @@ namespace PackManager.ViewModel
             {
                 // Uses the same test as IsPackUpdateAndInstallable, so this is true exactly when
                 // PerformUpdate has something to send.
-                return this._packinfolist.FindAll(f => (f.PackUpdateStatusString == "Update Available" && f.Action == INSTALL_ACTION_STRING)).Any();
+                return this._packinfolist.FindAll(f => (f.PackUpdateStatusString == Constants.UPDATE_AVAILABLE_TEXT && f.Action == INSTALL_ACTION_STRING)).Any();
             }
         }
 
@@ -1060,7 +1058,7 @@ namespace PackManager.ViewModel
 
         private static bool IsPackUpdateAndInstallable(PackDataSet p)
         {
-            return p.PackUpdateStatusString == "Update Available" && p.Action == INSTALL_ACTION_STRING;
+            return p.PackUpdateStatusString == Constants.UPDATE_AVAILABLE_TEXT && p.Action == INSTALL_ACTION_STRING;
         }
 
         public void PerformActionOnSelectedPacks(string action)
