@@ -16,7 +16,7 @@ namespace PackManager.Pages
     public partial class uninstallSelectedPage : Page, INotifyPropertyChanged
     {
         private WizardState _wizardState;
-        private int _numberOfuninstalledPacks;
+        private int _numberOfUninstalledPacks;
         private int _numberOfPackFailures; 
         /// <summary>
         /// This guards both counters. It exists only when at least one pack is selected, so the
@@ -45,7 +45,7 @@ namespace PackManager.Pages
                 this._lockObject = new object();
                 // Going through the setter writes the initial "0 Packs uninstalled, 0 Packs
                 // Failed." label.
-                NumberOfunInstalledPacks = 0;
+                NumberOfUninstalledPacks = 0;
                 // The bar stays indeterminate until every selected pack has a result.
                 this.progressBar.IsIndeterminate = true;
             }
@@ -53,13 +53,13 @@ namespace PackManager.Pages
             
         }
 
-        public int NumberOfunInstalledPacks
+        public int NumberOfUninstalledPacks
         {
             get 
             {
                 lock (_lockObject)
                 {
-                    return this._numberOfuninstalledPacks;
+                    return this._numberOfUninstalledPacks;
                 }
             }
 
@@ -69,21 +69,21 @@ namespace PackManager.Pages
             {
                 lock (_lockObject)
                 {
-                    this._numberOfuninstalledPacks = value;
-                    OnPropertyChanged("NumberOfunInstalledPacks");
+                    this._numberOfUninstalledPacks = value;
+                    OnPropertyChanged("NumberOfUninstalledPacks");
                 }
 
-                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfunInstalledPacks, NumberOfPackFailures);
+                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfUninstalledPacks, NumberOfPackFailures);
 
                 // The run is finished when successes plus failures equal the selection. For
                 // example, 3 selected with 2 uninstalled and 1 failed sets the bar to 100. The
                 // restart note appears only if at least one pack was removed.
-                if ((NumberOfunInstalledPacks + NumberOfPackFailures) == totalNumberOfSelectedPacks)
+                if ((NumberOfUninstalledPacks + NumberOfPackFailures) == totalNumberOfSelectedPacks)
                 {
                     this.progressBar.IsIndeterminate = false;
                     this.progressBar.Value = 100;
 
-                    if (NumberOfunInstalledPacks > 0)
+                    if (NumberOfUninstalledPacks > 0)
                     {
                         this.txtStatus.Visibility = Visibility.Visible;
                     }
@@ -109,14 +109,14 @@ namespace PackManager.Pages
                     OnPropertyChanged("NumberOfPackFailures");
                 }
 
-                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfunInstalledPacks, NumberOfPackFailures);
+                this.completedstatusLbl.Content = string.Format("{0} Packs uninstalled, {1} Packs Failed.", NumberOfUninstalledPacks, NumberOfPackFailures);
 
-                if ((NumberOfunInstalledPacks + NumberOfPackFailures) == totalNumberOfSelectedPacks)
+                if ((NumberOfUninstalledPacks + NumberOfPackFailures) == totalNumberOfSelectedPacks)
                 {
                     this.progressBar.IsIndeterminate = false;
                     this.progressBar.Value = 100;
 
-                    if (NumberOfunInstalledPacks > 0)
+                    if (NumberOfUninstalledPacks > 0)
                     {
                         this.txtStatus.Visibility = Visibility.Visible;
                     }
@@ -162,7 +162,7 @@ namespace PackManager.Pages
                 
                 // A pack is counted as uninstalled only if uninstallPack returned without
                 // throwing.
-                NumberOfunInstalledPacks++;
+                NumberOfUninstalledPacks++;
 
                 Log("Uninstall completed ", packname, version);
             }
